@@ -100,6 +100,7 @@ namespace Setup.Tests
 		[Fact]
 		public void UnreadablePayloadEndsInTheIoErrorBeforeTheRegistryStep()
 		{
+			// A repair's rollback keeps registry entries.
 			m_config.InitializeAs = Initialization.Repair;
 			File.WriteAllText(s_folder + "/data.pak", "b|both||9\nxy");
 			Assert.Equal(1, Run());
